@@ -1368,7 +1368,6 @@ namespace SelteTia
                 if (sfd.ShowDialog(this) == DialogResult.OK)
                 {
                     StringBuilder sb = new StringBuilder();
-                    sb.Append('\uFEFF');
                     sb.AppendLine("کد حساب,نام حساب,نوع حساب,ارز,گردش بدهکار,گردش بستانکار,مانده");
                     foreach (var acc in db.Accounts.OrderBy(a => a.Code))
                     {
