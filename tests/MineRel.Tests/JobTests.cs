@@ -350,7 +350,6 @@ namespace MineRel.Tests
                 Assert.StartsWith(DateTime.Now.ToString("yyyy-MM-dd"), Ui.Saved.LastSyncAt);
                 Assert.StartsWith("● همگام‌سازی ابری موفق", Ui.Field<Label>(form, "syncBadge").Text);
             }, fresh: false);
-            server.Stop();
         }
 
         [Fact]
