@@ -212,7 +212,8 @@ namespace SelteTia
         public static LocalDatabase LoadOrCreate()
         {
             // Any exception from creating the folder, opening the file or deserializing it drops
-            // through to the seeding below, so an unreadable file is replaced by the sample data.
+            // through to the seeding below, so an unreadable file is replaced by the sample data
+            // after it is renamed aside.
             try
             {
                 Directory.CreateDirectory(DataDir);
@@ -228,7 +229,14 @@ namespace SelteTia
                     }
                 }
             }
-            catch {}
+            catch
+            {
+                // The unreadable file keeps its records under a new name instead of being overwritten.
+                if (File.Exists(DbFilePath))
+                {
+                    File.Move(DbFilePath, DbFilePath + "." + DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".bad");
+                }
+            }
 
             // This is also reached on first run, when no file exists yet. Saving at once means the
             // next start finds a file and takes the load branch.

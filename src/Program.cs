@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 namespace SelteTia
@@ -929,7 +930,7 @@ namespace SelteTia
         private void PostInvoice()
         {
             decimal qty = 1;
-            decimal.TryParse(invQtyBox.Text, out qty);
+            decimal.TryParse(LatinDigits(invQtyBox.Text), out qty);
             // A quantity that is unparsable, zero or negative falls back to 1, so the total check
             // below only fails on the price.
             if (qty <= 0) qty = 1;
@@ -1097,8 +1098,8 @@ namespace SelteTia
             long deds = ParseLong(payDedBox.Text);
             // Net = gross − deductions. Example: 350,000,000 − 35,000,000 = 315,000,000.
             long net = gross - deds;
-            // Refuses a non-positive gross and deductions larger than gross.
-            if (gross <= 0 || net < 0) return;
+            // Refuses a non-positive gross, negative deductions and deductions larger than gross.
+            if (gross <= 0 || deds < 0 || net < 0) return;
 
             int nextEntryNo = db.JournalEntries.Count == 0 ? 1 : db.JournalEntries.Max(x => x.EntryNo) + 1;
             string dt = DateTime.Now.ToString("yyyy-MM-dd");
@@ -1166,6 +1167,13 @@ namespace SelteTia
 
         private void PostMonthlyDepreciation()
         {
+            // Each month is booked once: a month that already has a depreciation entry is refused.
+            string month = DateTime.Now.ToString("yyyy-MM");
+            if (db.JournalEntries.Any(j => j.PostingKind == "DEPRECIATION" && j.EffectiveDate.StartsWith(month)))
+            {
+                MessageBox.Show("سند استهلاک ماه جاری قبلاً ثبت شده است.", "استهلاک", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                return;
+            }
             long totalDepr = 0;
             foreach (var ast in db.FixedAssets)
             {
@@ -1255,6 +1263,7 @@ namespace SelteTia
             };
             dlg.Controls.AddRange(new Control[] { new Label { Text = "کد حساب:", Left = 260, Top = 23 }, cBox, new Label { Text = "نام حساب:", Left = 260, Top = 63 }, nBox, new Label { Text = "نوع حساب:", Left = 260, Top = 103 }, tBox, btn });
             dlg.ShowDialog(this);
+            dlg.Dispose();
         }
 
         private void PromptAddInventoryItem()
@@ -1269,7 +1278,7 @@ namespace SelteTia
             btn.Click += (s, e) =>
             {
                 // An unparsable starting quantity keeps the default of 1.
-                decimal q = 1; decimal.TryParse(qBox.Text, out q);
+                decimal q = 1; decimal.TryParse(LatinDigits(qBox.Text), out q);
                 long p = ParseLong(pBox.Text);
                 db.InventoryItems.Add(new InventoryItemRecord
                 {
@@ -1287,6 +1296,7 @@ namespace SelteTia
             };
             dlg.Controls.AddRange(new Control[] { new Label { Text = "کد کالا:", Left = 260, Top = 23 }, cBox, new Label { Text = "نام کالا:", Left = 260, Top = 63 }, nBox, new Label { Text = "موجودی اولیه:", Left = 260, Top = 103 }, qBox, new Label { Text = "بهای واحد:", Left = 260, Top = 143 }, pBox, btn });
             dlg.ShowDialog(this);
+            dlg.Dispose();
         }
 
         private void PromptAddPersonalWallet()
@@ -1308,6 +1318,7 @@ namespace SelteTia
             };
             dlg.Controls.AddRange(new Control[] { new Label { Text = "نام کارت:", Left = 260, Top = 23 }, nBox, new Label { Text = "واحد پول:", Left = 260, Top = 63 }, cBox, new Label { Text = "مانده اولیه:", Left = 260, Top = 103 }, bBox, btn });
             dlg.ShowDialog(this);
+            dlg.Dispose();
         }
 
         // =====================================================================
@@ -1324,15 +1335,19 @@ namespace SelteTia
                 {
                     wc.Encoding = Encoding.UTF8;
                     string response = wc.DownloadString(db.CloudServerUrl + "/health.json");
-                    // The check is a plain text match on the JSON, so the server must send
-                    // "ok":true with no space after the colon.
-                    if (response.Contains("\"ok\":true"))
+                    // The check is a text match on the JSON that allows spaces around the colon.
+                    if (Regex.IsMatch(response, "\"ok\"\\s*:\\s*true"))
                     {
                         db.LastSyncAt = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " (متصل و تأییدشده با سرور S17)";
                         StorageEngine.Save(db);
                         syncBadge.Text = "● همگام‌سازی ابری موفق: " + DateTime.Now.ToString("HH:mm:ss");
                         chartPanel.Invalidate();
                         MessageBox.Show("ارتباط امن با هسته ابری حسابداری دفترنگار (accounting.example) برقرار شد و وضعیت بازیابی سرور Verified است.\nپایگاه داده محلی شما نیز ذخیره و همگام گردید.", "همگام‌سازی ابری موفق", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    }
+                    else
+                    {
+                        syncBadge.Text = "● همگام‌سازی ابری ناموفق";
+                        MessageBox.Show("سرور ابری سلامت خود را تأیید نکرد و همگام‌سازی انجام نشد.", "همگام‌سازی ابری ناموفق", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     }
                 }
             }
@@ -1387,28 +1402,41 @@ namespace SelteTia
         private void PrintOfficialReport()
         {
             PrintDocument doc = new PrintDocument();
+            // Accounts already printed on earlier pages; each preview render or print starts over.
+            int printed = 0;
+            doc.BeginPrint += (s, ev) => printed = 0;
             doc.PrintPage += (s, ev) =>
             {
                 Font printFontHead = new Font("Tahoma", 13.0f, FontStyle.Bold);
                 Font printFontBody = new Font("Tahoma", 9.5f, FontStyle.Regular);
-                // Every account goes on one page, 24 px per row, starting at y = 90.
+                // Each page repeats the title and takes accounts at 24 px per row from y = 90 down to
+                // the bottom margin; the rest go on the next page.
                 int y = 50;
                 ev.Graphics.DrawString("صورت تراز آزمایشی و خلاصه وضعیت مالی - " + db.OrganizationName, printFontHead, Brushes.Black, 80, y);
                 y = y + 40;
 
-                foreach (var acc in db.Accounts.OrderBy(a => a.Code))
+                foreach (var acc in db.Accounts.OrderBy(a => a.Code).Skip(printed))
                 {
+                    if (y + 24 > ev.MarginBounds.Bottom)
+                    {
+                        ev.HasMorePages = true;
+                        break;
+                    }
                     long d = db.JournalEntries.SelectMany(j => j.Lines).Where(l => l.AccountCode == acc.Code).Sum(l => l.Debit);
                     long c = db.JournalEntries.SelectMany(j => j.Lines).Where(l => l.AccountCode == acc.Code).Sum(l => l.Credit);
                     ev.Graphics.DrawString(string.Format("{0} | {1} | بدهکار: {2} | بستانکار: {3}", acc.Code, acc.Name, FormatNumber(d), FormatNumber(c)), printFontBody, Brushes.Black, 80, y);
                     y = y + 24;
+                    printed++;
                 }
+                printFontHead.Dispose();
+                printFontBody.Dispose();
             };
             // Output goes through the preview dialog; printing happens from its own print button.
             using (PrintPreviewDialog prev = new PrintPreviewDialog { Document = doc, Width = 960, Height = 720 })
             {
                 prev.ShowDialog(this);
             }
+            doc.Dispose();
         }
 
         private static Button CreateActionButton(string text, Color bg)
@@ -1461,10 +1489,17 @@ namespace SelteTia
             // Only digits and the minus sign are kept, so separators and units are dropped:
             // "12,500 ریال" becomes "12500". If the parse fails, the result is 0, and callers
             // treat 0 as "no amount".
-            string digits = new string(input.Where(c => char.IsDigit(c) || c == '-').ToArray());
+            string digits = new string(LatinDigits(input).Where(c => char.IsDigit(c) || c == '-').ToArray());
             long res = 0;
             long.TryParse(digits, out res);
             return res;
+        }
+
+        private static string LatinDigits(string input)
+        {
+            // Persian and Arabic-Indic digits, as a Persian keyboard types them, become "0"–"9",
+            // which the parsers read: "۱۲۵" becomes "125".
+            return new string(input.Select(c => char.IsDigit(c) ? (char)('0' + (int)char.GetNumericValue(c)) : c).ToArray());
         }
 
         private static string FormatNumber(long val)

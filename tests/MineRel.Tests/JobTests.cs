@@ -50,6 +50,9 @@ namespace MineRel.Tests
             File.WriteAllText(Ui.DbFile, "<LocalDatabase><Accounts>broken");
             Ui.Run(form => Assert.Equal("100,000,000 ریال", Ui.Field<Label>(form, "kpiExpVal").Text), fresh: false);
             Assert.Equal(3, Ui.Saved.JournalEntries.Count);
+            // The unreadable file is kept beside the new one, not overwritten.
+            string kept = Directory.GetFiles(Path.GetDirectoryName(Ui.DbFile), "calsaza_local_db.xml.*.bad").Single();
+            Assert.Equal("<LocalDatabase><Accounts>broken", File.ReadAllText(kept));
         }
 
         [Fact]
@@ -62,7 +65,8 @@ namespace MineRel.Tests
                 Ui.Field<ComboBox>(form, "jAcc1").SelectedIndex = 0;
                 Ui.Field<ComboBox>(form, "jAcc2").SelectedIndex = 14;
                 Ui.Type(form, "jDeb1", "12,500,000");
-                Ui.Type(form, "jCred2", "12500000");
+                // Typed on a Persian keyboard.
+                Ui.Type(form, "jCred2", "۱۲٬۵۰۰٬۰۰۰");
                 Ui.Answer();
                 Ui.Click(form, "ثبت قطعی سند دوبل در دفترکل");
                 Assert.Equal(new[] { "ثبت موفق" }, Ui.Dialogs);
@@ -112,7 +116,7 @@ namespace MineRel.Tests
                 Assert.Equal(2, Ui.Field<TabControl>(form, "mainTabs").SelectedIndex);
                 Ui.Field<ComboBox>(form, "invItemBox").SelectedItem = "سرور اختصاصی رک‌مونت G10";
                 Assert.Equal("1050000000", Ui.Field<TextBox>(form, "invPriceBox").Text);
-                Ui.Type(form, "invQtyBox", "2");
+                Ui.Type(form, "invQtyBox", "۲");
                 Ui.Answer();
                 Ui.Click(form, "ثبت قطعی فاکتور + صدور سند خودکار");
                 Assert.Equal(new[] { "ثبت فاکتور" }, Ui.Dialogs);

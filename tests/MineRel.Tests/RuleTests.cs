@@ -148,22 +148,30 @@ namespace MineRel.Tests
         public void Depreciation_NeverPastCostLessSalvage_AndSaysSoWhenNoAssetIsEligible()
         {
             LocalDatabase db = StorageEngine.CreateSeededDatabase();
-            // 100 over 3 months is 33 a month: two months are booked, a third fits (99), a fourth would not.
-            db.FixedAssets[0] = new FixedAssetRecord { Code = "AST-900", AcquisitionCost = 110, SalvageValue = 10, UsefulLifeMonths = 3, AccumulatedDepreciation = 66 };
+            // 100 over 3 months is 33 a month: at 99 a fourth month would pass the base.
+            db.FixedAssets[0] = new FixedAssetRecord { Code = "AST-900", AcquisitionCost = 110, SalvageValue = 10, UsefulLifeMonths = 3, AccumulatedDepreciation = 99 };
+            StorageEngine.Save(db);
+            Ui.Run(form =>
+            {
+                Ui.Tab(form, 5);
+                byte[] before = File.ReadAllBytes(Ui.DbFile);
+                Ui.Answer();
+                Ui.Click(form, "ثبت سند استهلاک ماه جاری");
+                Assert.Equal(new[] { "استهلاک" }, Ui.Dialogs);
+                Assert.Equal(before, File.ReadAllBytes(Ui.DbFile));
+            }, fresh: false);
+
+            // At 66 the third month still fits (99).
+            db.FixedAssets[0].AccumulatedDepreciation = 66;
             StorageEngine.Save(db);
             Ui.Run(form =>
             {
                 Ui.Tab(form, 5);
                 Ui.Answer();
                 Ui.Click(form, "ثبت سند استهلاک ماه جاری");
+                Assert.Equal(new[] { "ثبت استهلاک" }, Ui.Dialogs);
                 Assert.Equal(99L, Ui.Saved.FixedAssets.Single().AccumulatedDepreciation);
                 Assert.Equal(33L, Ui.Saved.JournalEntries.Last().Lines[0].Debit);
-
-                byte[] before = File.ReadAllBytes(Ui.DbFile);
-                Ui.Answer();
-                Ui.Click(form, "ثبت سند استهلاک ماه جاری");
-                Assert.Equal(new[] { "ثبت استهلاک", "استهلاک" }, Ui.Dialogs);
-                Assert.Equal(before, File.ReadAllBytes(Ui.DbFile));
             }, fresh: false);
         }
 
