@@ -323,7 +323,7 @@ namespace SelteTia
                 int barWidth = 110;
                 int spacing = 75;
 
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < values.Length; i++)
                 {
                     int barX = x + (i * (barWidth + spacing));
                     // Bars scale against the largest value, with a minimum of 8 px so that zero
@@ -346,7 +346,7 @@ namespace SelteTia
 
                 // The side summary starts to the right of the four bars: 40 + 4 × 185 + 20 = 800
                 // px.
-                int listX = x + (4 * (barWidth + spacing)) + 20;
+                int listX = x + (values.Length * (barWidth + spacing)) + 20;
                 // The summary box is drawn only when at least 260 px remain to the right of the
                 // bars.
                 if (listX + 260 < chartPanel.Width)
@@ -929,7 +929,7 @@ namespace SelteTia
 
         private void PostInvoice()
         {
-            decimal qty = 1;
+            decimal qty;
             decimal.TryParse(LatinDigits(invQtyBox.Text), out qty);
             // A quantity that is unparsable, zero or negative falls back to 1, so the total check
             // below only fails on the price.
@@ -1277,8 +1277,8 @@ namespace SelteTia
             btn.Location = new Point(20, 185);
             btn.Click += (s, e) =>
             {
-                // An unparsable starting quantity keeps the default of 1.
-                decimal q = 1; decimal.TryParse(LatinDigits(qBox.Text), out q);
+                // TryParse sets 0 when it fails, so an unparsable starting quantity is stored as 0.
+                decimal q; decimal.TryParse(LatinDigits(qBox.Text), out q);
                 long p = ParseLong(pBox.Text);
                 db.InventoryItems.Add(new InventoryItemRecord
                 {
